@@ -312,6 +312,9 @@ public class BoardGenerator : MonoBehaviour
             for (int r = 0; r < constants.boardHeight; r++)
             {
                 int n = r * constants.boardWidth + c;
+                // The mountain border blocks movement: no path may run through it.
+                if (board[r][c].type == SquareType.MOUNTAIN)
+                    continue;
                 if (c + 1 < constants.boardWidth)
                     dynamicConnectivity.Link(n, n + 1);
                 if (r + 1 < constants.boardHeight)

@@ -58,12 +58,6 @@ public class ServerConnector : MonoBehaviour
             }
         }
 
-        if (scheduleStatusTextUpdate)
-        {
-            waitingStatusText.text = newStatusText;
-            scheduleStatusTextUpdate = false;
-        }
-
         if (isWaitingForServer)
         {
             waitingStatusText.text = "Waiting for the other side!";
@@ -73,6 +67,12 @@ public class ServerConnector : MonoBehaviour
         {
             waitingStatusText.text = "";
             wasWaitingForServer = false;
+        }
+
+        if (scheduleStatusTextUpdate)
+        {
+            waitingStatusText.text = newStatusText;
+            scheduleStatusTextUpdate = false;
         }
     }
     private void OnApplicationQuit()
@@ -145,10 +145,9 @@ public class ServerConnector : MonoBehaviour
     [MethodImpl(MethodImplOptions.Synchronized)]
     private void AdvWrite(NetworkStream ns, String data)
     {
-        // The header counts UTF-16 chars, not encoded bytes, so any non-ASCII text makes the
-        // announced length shorter than what is sent. "D4" caps frames at 9999 chars; longer data
-        // yields a five-digit header of which only four bytes are written.
-        string len = data.Length.ToString("D4");
+        // The header counts the encoded bytes, as AdvRead reads them. "D4" caps frames at 9999
+        // bytes; longer data yields a five-digit header of which only four bytes are written.
+        string len = Encoding.UTF8.GetByteCount(data).ToString("D4");
         Debug.Log("writing dis " + data);
         Byte[] bytesLen = Encoding.UTF8.GetBytes(len);
         ns.Write(bytesLen, 0, 4);
