@@ -7,7 +7,7 @@ public class DynamicConnectivityTests
     // Job 14: Link and Cut in random order on a small grid, IsConnected checked against a
     // breadth-first search over the same edges after every step.
     [Fact]
-    public void AnswersAsASearchOverThePresentEdges()
+    public void Job14_AnswersAsASearchOverThePresentEdges()
     {
         const int side = 5, n = side * side;
         var random = new System.Random(7);

@@ -78,19 +78,10 @@ namespace UnityEngine
                 objects = pendingDestroys.ToArray();
                 pendingDestroys.Clear();
             }
-            foreach (Object obj in objects)
+            foreach (GameObject go in objects.OfType<GameObject>())
             {
-                var component = obj as Component;
-                if (component != null && !(component is Transform))
-                {
-                    component.gameObject.components.Remove(component);
-                    component.destroyed = true;
-                }
-                else if (obj is GameObject)
-                {
-                    ((GameObject)obj).transform.Detach();
-                    ((GameObject)obj).MarkDestroyed();
-                }
+                go.transform.Detach();
+                go.MarkDestroyed();
             }
         }
     }
@@ -229,11 +220,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get { return parentTransform; }
-            set { SetParent(value); }
-        }
+        public Transform parent { get { return parentTransform; } }
 
         /// <summary>
         /// As in Unity, the world pose stays.
