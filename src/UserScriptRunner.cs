@@ -178,6 +178,8 @@ public class UserScriptRunner : MonoBehaviour
         // Redraws only after the helper sends a line, not every frame.
         if (!scheduleUiUpdate)
             return;
+        // Cleared before the redraw, so a line that arrives during it is drawn on the next frame.
+        scheduleUiUpdate = false;
         if (boardGenerator.GetBoardReady())
         {
             // Locks are taken in this order, list then visibleSquares, each time.
@@ -270,7 +272,6 @@ public class UserScriptRunner : MonoBehaviour
                 }
                 
             }
-        scheduleUiUpdate = false;
     }
 
     public void UserScriptWriter(string toWrite)

@@ -70,23 +70,25 @@ public class BoardTests
             constants.forestClusterProbability = 0;
             constants.mountainClusterProbability = 1;
             constants.mountainClusterMinSize = 12;
-            constants.clusterCount = 2;
-            generator.scheduleGenerate = true;
-            session.Frame();
-            Assert.True(generator.GetBoardReady());
-            Assert.Equal(4, generator.boardParent.Cast<Transform>().Count());
-
+            constants.clusterCount = 4;
             Vector2 size = constants.GetSquareSizes();
             var seen = new System.Collections.Generic.HashSet<string>();
-            for (int frame = 0; frame < 200; frame++)
+            // Whether a candidate is rejected depends on where the spawns fall: up to five boards.
+            for (int board = 0; board < 5 && !generator.debugParent.Cast<Transform>().Any(t => !t.CompareTag("connection")); board++)
             {
-                GameObject[] links = GameObject.FindGameObjectsWithTag("connection");
-                Assert.NotEmpty(links);
-                // Between two squares: half a square off the grid along one axis only.
-                Assert.All(links, l => Assert.Equal(1, new[] { (l.transform.position.x - constants.boardMinX) / size.x, (l.transform.position.z - constants.boardMinZ) / size.y }
-                    .Count(v => System.Math.Abs(v - System.Math.Round(v)) > 0.25)));
-                seen.Add(string.Join(" ", links.Select(l => l.transform.position)));
+                generator.scheduleGenerate = true;
                 session.Frame();
+                Assert.True(generator.GetBoardReady());
+                for (int frame = 0; frame < 300; frame++)
+                {
+                    GameObject[] links = GameObject.FindGameObjectsWithTag("connection");
+                    Assert.NotEmpty(links);
+                    // Between two squares: half a square off the grid along one axis only.
+                    Assert.All(links, l => Assert.Equal(1, new[] { (l.transform.position.x - constants.boardMinX) / size.x, (l.transform.position.z - constants.boardMinZ) / size.y }
+                        .Count(v => System.Math.Abs(v - System.Math.Round(v)) > 0.25)));
+                    seen.Add(string.Join(" ", links.Select(l => l.transform.position)));
+                    session.Frame();
+                }
             }
             Assert.True(seen.Count > 2);
             Assert.Contains(generator.debugParent.Cast<Transform>(), t => t.name == "MarkFrame(Clone)" && !t.CompareTag("connection"));

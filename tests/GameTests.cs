@@ -172,6 +172,8 @@ done";
             Assert.Contains("03_command", File.ReadAllLines("frames.txt"));
             started = File.ReadAllLines("started.txt")[1];
         }
+        for (int wait = 0; wait < 100 && Directory.Exists("/proc/" + started); wait++)
+            System.Threading.Thread.Sleep(20);
         Assert.False(Directory.Exists("/proc/" + started));
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -84,10 +85,10 @@ sealed class Session : IDisposable
         Frame(point);
     }
 
-    public void RunUntil(Func<bool> condition)
+    public void RunUntil(Func<bool> condition, [CallerLineNumber] int line = 0)
     {
         for (var clock = System.Diagnostics.Stopwatch.StartNew(); !condition(); Frame())
-            Assert.True(clock.ElapsedMilliseconds < 20000, "timed out waiting");
+            Assert.True(clock.ElapsedMilliseconds < 20000, "timed out waiting, line " + line);
     }
 
     NetworkStream Stream()
