@@ -19,7 +19,7 @@ using Xunit;
 sealed class Session : IDisposable
 {
     public readonly Scene scene;
-    public readonly string directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    readonly string directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     readonly string oldDirectory = Environment.CurrentDirectory;
     readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
     NetworkStream stream;
