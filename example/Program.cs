@@ -31,9 +31,7 @@ static class Program
         while (!lines.IsCompleted)
         {
             string line;
-            bool show = lines.TryTake(out line) && Apply(line);
-            if (line == null)
-                Input.SetFrame(new KeyCode[0], pointer, 0, "");
+            bool show = Apply(lines.TryTake(out line) ? line : "");
             Player.RunFrame();
             if (show)
                 foreach (GameObject root in scene.roots)

@@ -128,9 +128,12 @@ namespace UnityEngine
                 float near = 0, far = float.MaxValue;
                 for (int i = 0; i < 3; i++)
                 {
+                    if (d[i] == 0)
+                    {
+                        if (Math.Abs(o[i] - c[i]) > h[i]) far = -1;
+                        continue;
+                    }
                     float t1 = (c[i] - h[i] - o[i]) / d[i], t2 = (c[i] + h[i] - o[i]) / d[i];
-                    if (d[i] == 0 && Math.Abs(o[i] - c[i]) > h[i]) far = -1;
-                    if (d[i] == 0) continue;
                     near = Math.Max(near, Math.Min(t1, t2));
                     far = Math.Min(far, Math.Max(t1, t2));
                 }

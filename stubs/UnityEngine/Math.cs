@@ -192,15 +192,15 @@ namespace UnityEngine
             if (htmlString == null || !htmlString.StartsWith("#")) return false;
             string hex = htmlString.Substring(1);
             int digits = hex.Length == 3 || hex.Length == 4 ? 1 : hex.Length == 6 || hex.Length == 8 ? 2 : 0;
+            if (digits == 0) return false;
             var channels = new float[] { 0, 0, 0, 1 };
-            for (int i = 0; digits > 0 && i < hex.Length / digits; i++)
+            for (int i = 0; i < hex.Length / digits; i++)
             {
                 int value;
                 if (!int.TryParse(hex.Substring(i * digits, digits), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value))
                     return false;
                 channels[i] = (digits == 1 ? value * 17 : value) / 255f;
             }
-            if (digits == 0) return false;
             color = new Color(channels[0], channels[1], channels[2], channels[3]);
             return true;
         }
