@@ -265,6 +265,7 @@ public class BoardGenerator : MonoBehaviour
     private IEnumerator Generate()
     {
         DestroyBoard();
+        boardReady = false;
 
         // Surrounding edge with mountains
         board = new List<List<Square>>();
@@ -343,7 +344,7 @@ public class BoardGenerator : MonoBehaviour
             while (generated < targetSize && frontier.Count > 0)
             {
                 // Next square in the cluster is a random one taken from the frontier.
-                int frontierSquareNum = UnityEngine.Random.Range(0, frontier.Count - 1);
+                int frontierSquareNum = UnityEngine.Random.Range(0, frontier.Count);
                 Square newCandidate = null;
                 foreach (var candidate in frontier)
                 {
@@ -451,6 +452,16 @@ public class BoardGenerator : MonoBehaviour
                     }
                 }
             }
+        }
+
+        // With debugDisplay only spawns and cluster squares were shown as they were set.
+        if (constants.debugDisplay)
+        {
+            foreach (var row in board)
+                foreach (var s in row)
+                    if (s.gameObject == null)
+                        InstantiateSquare(s);
+            boardReady = true;
         }
     }
 
@@ -784,13 +795,14 @@ public class BoardGenerator : MonoBehaviour
         if (scheduleGenerate)
         {
             // The coroutine runs to its first yield at once; without debugDisplay it never yields,
-            // so the board is complete before InstantiateBoard.
+            // so the board is complete before InstantiateBoard. With debugDisplay, Generate shows
+            // the rest of the board and makes it ready when it ends.
             StartCoroutine(Generate());
             if (!constants.debugDisplay)
             {
                 InstantiateBoard();
+                boardReady = true;
             }
-            boardReady = true;
             scheduleGenerate = false;
         }
 

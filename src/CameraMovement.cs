@@ -65,7 +65,7 @@ public class CameraMovement : MonoBehaviour
 
         Vector3 mousePosition = Input.mousePosition;
         // Nothing moves while the cursor is outside the game view. This includes the right-button
-        // press and release checks below.
+        // press check below.
         if(mousePosition.x < 0 || mousePosition.y < 0 || mousePosition.x > Screen.width || mousePosition.y > Screen.height)
         {
             return;
@@ -110,7 +110,9 @@ public class CameraMovement : MonoBehaviour
             mouseStartRotation = transform.rotation.eulerAngles;
         }
 
-        if(Input.GetMouseButtonUp(1))
+        // The button is checked as held, not as released, so a release in a frame that returned
+        // early above still ends the drag.
+        if(!Input.GetMouseButton(1))
         {
             rotating = false;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -98,6 +99,7 @@ public class ServerConnector : MonoBehaviour
         catch (Exception e)
         {
             Debug.Log("On client connect exception " + e);
+            waitingStatusText.text = "Could not connect to the server";
         }
     }
 
@@ -110,21 +112,27 @@ public class ServerConnector : MonoBehaviour
     {
         isWaitingForServer = true;
         Byte[] bytesToRead = new byte[4];
-        // A single Read may return fewer than four bytes; the header is then parsed from a partial
-        // buffer.
-        ns.Read(bytesToRead, 0, bytesToRead.Length);
+        // A single Read may return fewer than four bytes, so the header is read until it is whole.
+        int offset = 0;
+        while (offset < bytesToRead.Length)
+        {
+            int got = ns.Read(bytesToRead, offset, bytesToRead.Length - offset);
+            // A closed stream returns zero; the exception ends the exchange in ServerDataExchange.
+            if (got <= 0) throw new IOException("The server closed the connection.");
+            offset += got;
+        }
         // Max clamps a negative header to zero so the payload array is never given a negative
         // size; a non-numeric header throws FormatException, which the catch in ServerDataExchange
         // does not handle.
         int lengthToRead = Math.Max(0, int.Parse(Encoding.UTF8.GetString(bytesToRead)));
         bytesToRead = new byte[lengthToRead];
-        int offset = 0;
+        offset = 0;
         while (offset < lengthToRead)
         {
             int got = ns.Read(bytesToRead, offset, lengthToRead - offset);
-            // A closed stream returns zero, so the loop stops early and the rest of the buffer
-            // stays zero bytes instead of spinning forever.
-            if (got <= 0) break;
+            // A closed stream returns zero, so a frame cut short ends the exchange instead of
+            // spinning forever.
+            if (got <= 0) throw new IOException("The server closed the connection.");
             offset += got;
         }
         isWaitingForServer = false;
@@ -330,6 +338,10 @@ public class ServerConnector : MonoBehaviour
         catch (SocketException socketException)
         {
             Debug.Log("Socket exception: " + socketException);
+        }
+        catch (IOException ioException)
+        {
+            Debug.Log("Connection lost: " + ioException);
         }
     }
 }

@@ -73,6 +73,8 @@ public class UserScriptRunner : MonoBehaviour
             {
                 var execPath = SettingsReader.ReadSetting("execpath");
                 var conf = SettingsReader.ReadSetting("assistpath");
+                // The helper before has ended; its handles and streams are released.
+                if (userScriptProcess != null) userScriptProcess.Dispose();
                 userScriptProcess = new Process();
                 userScriptProcess.StartInfo = new ProcessStartInfo
                 {
@@ -87,7 +89,18 @@ public class UserScriptRunner : MonoBehaviour
                 // An empty assistpath starts the helper with no arguments.
                 if (conf != "") userScriptProcess.StartInfo.Arguments = Path.GetFullPath(conf);
 
-                userScriptProcess.OutputDataReceived += UserScriptReader;
+                // A line that UserScriptReader cannot read is logged and skipped, so reading goes on.
+                userScriptProcess.OutputDataReceived += (sender, args) =>
+                {
+                    try
+                    {
+                        UserScriptReader(sender, args);
+                    }
+                    catch (Exception e)
+                    {
+                        UnityEngine.Debug.Log("Assisting program line skipped. Error: " + e);
+                    }
+                };
 
                 userScriptProcess.Start();
                 userScriptProcess.BeginOutputReadLine();
@@ -291,10 +304,14 @@ public class UserScriptRunner : MonoBehaviour
 
     void OnApplicationQuit()
     {
-        // Kill comes before the flag is set, so the loop may briefly try to start a new helper
-        // before Abort stops the thread.
-        userScriptProcess.Kill();
+        // The flag is set before Kill, so the loop does not start a new helper once this one ends.
         userScriptThreadShouldEnd = true;
+        // Kill throws when the helper has already exited or never started.
+        try
+        {
+            userScriptProcess.Kill();
+        }
+        catch { }
         userScriptThread.Abort();
     }
 }

@@ -78,7 +78,7 @@ public class BoardTests
             {
                 generator.scheduleGenerate = true;
                 session.Frame();
-                Assert.True(generator.GetBoardReady());
+                Assert.False(generator.GetBoardReady());
                 for (int frame = 0; frame < 300; frame++)
                 {
                     GameObject[] links = GameObject.FindGameObjectsWithTag("connection");

@@ -25,7 +25,10 @@ public class GameTests
             Text status = session.Get<ServerConnector>().waitingStatusText;
             Assert.Equal("ehlloo", session.Read());
             session.RunUntil(() => status.text == "Waiting for the other side!");
-            session.Send("welcome");
+            // The greeting's header arrives in two parts.
+            session.SendRaw("00");
+            System.Threading.Thread.Sleep(100);
+            session.SendRaw("07welcome");
             Assert.Equal("kon", session.Read());
             Assert.Equal("pes", session.Read());
 
@@ -136,6 +139,7 @@ while IFS= read -r frame; do
     case ""$frame"" in
         02_powers) exit 0 ;;
         03_command)
+            echo
             echo '1,Text,10,20,hello,#FF0000,12'
             echo '2,sqText,2,2,hi,#0F0,2'
             echo '3,sqObject,2,3,1,0.5'

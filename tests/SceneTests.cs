@@ -37,6 +37,12 @@ public class SceneTests
             Assert3(new Vector3(50, 50, 0), camera.eulerAngles);
             session.Frame(centre + new Vector3(200, 0, 0));
             Assert3(new Vector3(50, 50, 0), camera.eulerAngles);
+            // A release while Shift is held ends the drag too.
+            Vector3 forward = camera.forward;
+            session.Frame(centre, KeyCode.Mouse1);
+            session.Frame(centre, KeyCode.LeftShift);
+            session.Frame(centre + new Vector3(100, 0, 0));
+            Assert3(forward, camera.forward);
 
             session.Frame(centre, KeyCode.F);
             session.Frame(centre, KeyCode.W);

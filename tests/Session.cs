@@ -117,11 +117,15 @@ sealed class Session : IDisposable
     public void Send(params string[] payloads)
     {
         foreach (string payload in payloads)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(payload);
-            Stream().Write(Encoding.ASCII.GetBytes(bytes.Length.ToString("D4")), 0, 4);
-            stream.Write(bytes, 0, bytes.Length);
-        }
+            SendRaw(Encoding.UTF8.GetByteCount(payload).ToString("D4") + payload);
+    }
+
+    /// <summary>
+    /// The text's bytes as they are, with no header added: a frame can be sent in parts.
+    /// </summary>
+    public void SendRaw(string text)
+    {
+        Stream().Write(Encoding.UTF8.GetBytes(text), 0, Encoding.UTF8.GetByteCount(text));
     }
 
     /// <summary>

@@ -51,12 +51,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !previous.Contains(key); }
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return !held.Contains(KeyCode.Mouse0 + button) && previous.Contains(KeyCode.Mouse0 + button);
-        }
 
         public static float GetAxis(string axisName)
         {
