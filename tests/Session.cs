@@ -125,7 +125,8 @@ sealed class Session : IDisposable
     /// </summary>
     public void SendRaw(string text)
     {
-        Stream().Write(Encoding.UTF8.GetBytes(text), 0, Encoding.UTF8.GetByteCount(text));
+        byte[] bytes = Encoding.UTF8.GetBytes(text);
+        Stream().Write(bytes, 0, bytes.Length);
     }
 
     /// <summary>
