@@ -536,7 +536,7 @@ public class BoardGenerator : MonoBehaviour
             for (int c = 0; c < constants.boardWidth; c++)
                 sb.Append(SquareTypeF.SquareTypeToChar(board[r][c].type));
         }
-        return string.Format("{0}{1}x{2}_{3}", "01_", constants.boardHeight, constants.boardWidth, sb);
+        return string.Format("{0}{1}x{2}_{3}", Constants.initPrefix, constants.boardHeight, constants.boardWidth, sb);
     }
 
     /// <summary>
@@ -550,7 +550,7 @@ public class BoardGenerator : MonoBehaviour
         {
             spawnSquareStrings.Add(string.Format("{0},{1}", spawnSquares[r].r, spawnSquares[r].c));
         }
-        return string.Format("{0}{1}_{2}", "01_", constants.spawnCount,
+        return string.Format("{0}{1}_{2}", Constants.initPrefix, constants.spawnCount,
             string.Join(underscoreSep[0], spawnSquareStrings.ToArray()));
     }
 

@@ -190,6 +190,6 @@ public class PowerSelector : MonoBehaviour
     public string SerializeSelectedPowers()
     {
         //02_3_2,4,5 (example)
-        return string.Format("{0}{1}_{2}", "02_", selectedKing, string.Join(",", selectedPowers.Select(x => x.ToString()).ToArray()));
+        return string.Format("{0}{1}_{2}", Constants.powerPrefix, selectedKing, string.Join(",", selectedPowers.Select(x => x.ToString()).ToArray()));
     }
 }

@@ -180,7 +180,7 @@ public class ServerConnector : MonoBehaviour
         {
             using (NetworkStream ns = socketConnection.GetStream())
             {
-                AdvWrite(ns, "ehlloo");
+                AdvWrite(ns, Constants.welcomeMessage);
                 DebugLogAdvRead(ns);
                 AdvWrite(ns, "kon");
                 AdvWrite(ns, "pes");
@@ -191,7 +191,7 @@ public class ServerConnector : MonoBehaviour
                     while (!gameNameConfirmed) Thread.Sleep(defaultSleepTime);
                     // A name is resent after each refusal until the server replies with "nameok"
                     // in the second underscore field.
-                    AdvWrite(ns, "00_" + gameName);
+                    AdvWrite(ns, Constants.namePrefix + gameName);
                     bufSplit = AdvRead(ns).Split(underscoreSep, StringSplitOptions.None);
                     // A reply with no underscore throws IndexOutOfRangeException here.
                     if (bufSplit[1] == "nameok")
@@ -215,7 +215,7 @@ public class ServerConnector : MonoBehaviour
                 // and spawn squares as two consecutive frames.
                 switch (line)
                 {
-                    case "01_generate":
+                    case Constants.generateString:
                         clientIsGenerating = true;
                         boardGenerator.scheduleGenerate = true;
                         while (!boardGenerator.GetBoardReady())
@@ -226,7 +226,7 @@ public class ServerConnector : MonoBehaviour
                         AdvWrite(ns, boardGenerator.SerializeSpawnSquares());
                         break;
 
-                    case "01_wait":
+                    case Constants.waitString:
                         clientIsGenerating = false;
                         // Argument evaluation is left to right, so the first frame is the board
                         // and the second the spawn squares.
@@ -242,7 +242,7 @@ public class ServerConnector : MonoBehaviour
                 DebugLogAdvRead(ns);
                 Constants.gameState = GameState.POWERS;
                 powerSelector.StartPowerSelection(AdvRead(ns));
-                while (!powerSelector.GetPowerSelectionComplete()) Thread.Sleep(25);
+                while (!powerSelector.GetPowerSelectionComplete()) Thread.Sleep(defaultSleepTime);
                 AdvWrite(ns, powerSelector.SerializeSelectedPowers());
                 // Own units need spawnSquares, which only exist after the generation step above.
                 unitController.CreateOwnUnits(powerSelector.GetSelectedPowers(), powerSelector.GetKingId());
@@ -308,7 +308,7 @@ public class ServerConnector : MonoBehaviour
 
                     wbuf = command.Split(underscoreSep, StringSplitOptions.None);
                     // A frame starting "04" ends the loop; its second field carries the result.
-                    if (wbuf[0] + "_" == "04_")
+                    if (wbuf[0] + "_" == Constants.endPrefix)
                     {
                         break;
                     }

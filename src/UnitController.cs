@@ -249,7 +249,7 @@ public class UnitController : MonoBehaviour
             }
         }
         // With no commands this yields "03_OC_0_" with an empty list.
-        return string.Format("{0}{1}_{2}_{3}", "03_", "OC", wbuf.Count, string.Join(underscoreSep[0], wbuf.ToArray()));
+        return string.Format("{0}{1}_{2}_{3}", Constants.turnPrefix, "OC", wbuf.Count, string.Join(underscoreSep[0], wbuf.ToArray()));
     }
 
     public void UpdateFriendlyUnitText(FriendlyUnit unit)
