@@ -734,27 +734,27 @@ public class BoardGenerator : MonoBehaviour
         {
             foreach (Laser laser in visibleLasers)
             {
-                GameObject l;
+                GameObject laserPrefab;
                 switch (laser.direction)
                 {
                     case LaserDirection.HORIZONTAL:
-                        l = horizontalLaser;
+                        laserPrefab = horizontalLaser;
                         break;
                     case LaserDirection.VERTICAL:
-                        l = verticalLaser;
+                        laserPrefab = verticalLaser;
                         break;
                     default:
-                        l = null;
+                        laserPrefab = null;
                         break;
                 }
-                GameObject lsr = Instantiate(l, laserParent);
+                GameObject laserObject = Instantiate(laserPrefab, laserParent);
                 Vector2 squareSizes = constants.GetSquareSizes();
-                lsr.transform.position = new Vector3(
+                laserObject.transform.position = new Vector3(
                     constants.boardMinX + laser.parentSquare.c * squareSizes.x,
                     0.4f,
                     constants.boardMinZ + laser.parentSquare.r * squareSizes.y);
                 // Laser size is half the smaller square side.
-                lsr.transform.localScale = Vector3.one * Math.Min(squareSizes.x, squareSizes.y) / 2;
+                laserObject.transform.localScale = Vector3.one * Math.Min(squareSizes.x, squareSizes.y) / 2;
             }
         }
     }

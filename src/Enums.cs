@@ -3,7 +3,7 @@ public static class PlayersF
     /// <summary>
     /// Passing true yields player 0 and false yields player 1.
     /// </summary>
-    public static Players OppTolayers(bool opposite)
+    public static Players OppToPlayers(bool opposite)
     {
         return (Players)(opposite ? 0 : 1);
     }

@@ -98,12 +98,12 @@ public class ObjectSelector : MonoBehaviour
 
     public GameObject AddSelection(GameObject newSelection, GameObject selectionRing)
     {
-        var sr = Object.Instantiate(selectionRing, newSelection.transform);
-        var siz = constants.GetSquareSizes();
+        var ring = Object.Instantiate(selectionRing, newSelection.transform);
+        var sizes = constants.GetSquareSizes();
         // Ring is scaled to half the square size, e.g. a 2 by 2 square gives a ring of 1 by 1.
-        sr.transform.localScale = new Vector3(siz.x, siz.y, 1) * 0.5f;
+        ring.transform.localScale = new Vector3(sizes.x, sizes.y, 1) * 0.5f;
         selection.Add(newSelection);
-        return sr;
+        return ring;
     }
 
     public void RemoveFromSelection(GameObject oldSelection)

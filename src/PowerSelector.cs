@@ -169,9 +169,9 @@ public class PowerSelector : MonoBehaviour
         //01_6_3,2,3,4,5,6_s_p_s_p_p (example)
         objectSelector.SetSelectionEnabled(false);
         powers = new List<int>();
-        var tmp = rawPowers.Split(underscoreSep, StringSplitOptions.None);
-        int cnt = int.Parse(tmp[1]);
-        var powernumbers = tmp[2].Split(commaSep, StringSplitOptions.None);
+        var fields = rawPowers.Split(underscoreSep, StringSplitOptions.None);
+        int cnt = int.Parse(fields[1]);
+        var powernumbers = fields[2].Split(commaSep, StringSplitOptions.None);
         for (int i = 0; i < cnt; i++)
         {
             powers.Add(int.Parse(powernumbers[i]));

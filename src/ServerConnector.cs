@@ -256,7 +256,7 @@ public class ServerConnector : MonoBehaviour
                 while (boardGenerator.scheduleMakeAllSquaresFogged)
                     Thread.Sleep(defaultSleepTime);
 
-                string[] wbuf;
+                string[] commandSplit;
                 string command;
                 while (true)
                 {
@@ -306,9 +306,9 @@ public class ServerConnector : MonoBehaviour
 
                     command = DebugLogAdvRead(ns);
 
-                    wbuf = command.Split(underscoreSep, StringSplitOptions.None);
+                    commandSplit = command.Split(underscoreSep, StringSplitOptions.None);
                     // A frame starting "04" ends the loop; its second field carries the result.
-                    if (wbuf[0] + "_" == Constants.endPrefix)
+                    if (commandSplit[0] + "_" == Constants.endPrefix)
                     {
                         break;
                     }
@@ -322,7 +322,7 @@ public class ServerConnector : MonoBehaviour
 
                 Constants.gameState = GameState.ENDED;
                 // Results other than "won" or "lost" leave the status text unchanged.
-                switch (wbuf[1])
+                switch (commandSplit[1])
                 {
                     case "won":
                         newStatusText = "You have won!";

@@ -94,8 +94,8 @@ public class UnitController : MonoBehaviour
                     movementDirectionPrefab = zMinusMovementIndicator;
                     break;
             }
-            GameObject mdind = Instantiate(movementDirectionPrefab, fu.gameObject.transform);
-            mdind.transform.localScale = new Vector3(sizes.x / 3f, sizes.y / 3f, 0.1f);
+            GameObject movementDirectionIndicator = Instantiate(movementDirectionPrefab, fu.gameObject.transform);
+            movementDirectionIndicator.transform.localScale = new Vector3(sizes.x / 3f, sizes.y / 3f, 0.1f);
         }
     }
     private void InstantiateUnit(Unit unit, bool own)
@@ -171,10 +171,10 @@ public class UnitController : MonoBehaviour
     }
     public FriendlyUnit GetFriendlyUnitForGameObject(GameObject friendlyUnitObject)
     {
-        foreach(FriendlyUnit c in ownUnits)
+        foreach(FriendlyUnit fu in ownUnits)
         {
-            if (c.gameObject == friendlyUnitObject)
-                return c;
+            if (fu.gameObject == friendlyUnitObject)
+                return fu;
         }
         return null;
     }
@@ -232,8 +232,8 @@ public class UnitController : MonoBehaviour
             string[] location = splitted[3 + i].Split(commaSep, StringSplitOptions.None);
             int row = int.Parse(location[0]);
             int column = int.Parse(location[1]);
-            Unit g = new Unit(boardGenerator.GetBoardSquare(row, column));
-            enemyUnits.Add(g);
+            Unit enemyUnit = new Unit(boardGenerator.GetBoardSquare(row, column));
+            enemyUnits.Add(enemyUnit);
         }
     }
 
