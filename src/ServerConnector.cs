@@ -104,6 +104,22 @@ public class ServerConnector : MonoBehaviour
     }
 
     /// <summary>
+    /// A single Read may return fewer bytes than asked for, so this reads until the buffer is full.
+    /// A closed stream returns zero; the exception ends the exchange in ServerDataExchange instead
+    /// of spinning forever.
+    /// </summary>
+    private void ReadFully(NetworkStream ns, byte[] buffer)
+    {
+        int offset = 0;
+        while (offset < buffer.Length)
+        {
+            int got = ns.Read(buffer, offset, buffer.Length - offset);
+            if (got <= 0) throw new IOException("The server closed the connection.");
+            offset += got;
+        }
+    }
+
+    /// <summary>
     /// Frames are a four-character ASCII decimal length followed by the payload, so "0012"
     /// announces 12 bytes. isWaitingForServer stays true for the whole blocking read so the main
     /// thread can show the waiting text.
@@ -112,29 +128,13 @@ public class ServerConnector : MonoBehaviour
     {
         isWaitingForServer = true;
         Byte[] bytesToRead = new byte[4];
-        // A single Read may return fewer than four bytes, so the header is read until it is whole.
-        int offset = 0;
-        while (offset < bytesToRead.Length)
-        {
-            int got = ns.Read(bytesToRead, offset, bytesToRead.Length - offset);
-            // A closed stream returns zero; the exception ends the exchange in ServerDataExchange.
-            if (got <= 0) throw new IOException("The server closed the connection.");
-            offset += got;
-        }
+        ReadFully(ns, bytesToRead);
         // Max clamps a negative header to zero so the payload array is never given a negative
         // size; a non-numeric header throws FormatException, which the catch in ServerDataExchange
         // does not handle.
         int lengthToRead = Math.Max(0, int.Parse(Encoding.UTF8.GetString(bytesToRead)));
         bytesToRead = new byte[lengthToRead];
-        offset = 0;
-        while (offset < lengthToRead)
-        {
-            int got = ns.Read(bytesToRead, offset, lengthToRead - offset);
-            // A closed stream returns zero, so a frame cut short ends the exchange instead of
-            // spinning forever.
-            if (got <= 0) throw new IOException("The server closed the connection.");
-            offset += got;
-        }
+        ReadFully(ns, bytesToRead);
         isWaitingForServer = false;
         string result = Encoding.UTF8.GetString(bytesToRead);
         // Every received frame is mirrored to each registered UserScriptRunner before the caller
